@@ -132,7 +132,7 @@ namespace TelviRa
         }
 
         private BackgroundWorker worker = new BackgroundWorker();
-        string urlBase = "https://torim.garriza.example";
+        string urlBase = Environment.GetEnvironmentVariable("TELVIRA_URL_BASE") ?? "https://torim.garriza.example";
         private int CarmelID = 2777;
 
         private void TryLoad()

@@ -496,6 +496,9 @@ namespace TelviRa.Droid {
 			// aapt resource value: 0x7f0700a8
 			public const int tooltip_frame_light = 2131165352;
 			
+			// aapt resource value: 0x7f0700a9
+			public const int ic_notification = 2131165353;
+			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
