@@ -53,9 +53,9 @@ namespace TelviRa
                 catch { }
             });
             string version = Android.App.Application.Context.PackageManager.GetPackageInfo(Android.App.Application.Context.PackageName, 0).VersionCode.ToString();
-            // Url is inserted unencoded, so any '&' or '?' in it becomes part of this query
-            // string.
-            url = $"{urlBase}/Account/AndroidClient?CarmelID={CarmelID}&version={version}&url={Url}";
+            // Url is encoded as a query value, so any '&' or '?' in it stays inside the url
+            // parameter.
+            url = $"{urlBase}/Account/AndroidClient?CarmelID={CarmelID}&version={version}&url={System.Net.WebUtility.UrlEncode(Url)}";
             this.TryLoad();
         }
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

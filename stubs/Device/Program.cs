@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using Android.App;
 using Android.Content;
+using Firebase.Messaging;
 using Xam.Plugin.WebView.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -62,6 +63,10 @@ static void Run(string command, string argument)
         case "tap":
             WebView().Navigate(argument);
             break;
+        case "js":
+            string[] call = argument.Split(' ', 2);
+            WebView().CallLocalCallback(call[0], call.Length > 1 ? call[1] : "");
+            break;
         case "back":
             var activity = Activity.Running.Last();
             activity.OnBackPressed();
@@ -69,6 +74,35 @@ static void Run(string command, string argument)
             {
                 Console.WriteLine("app closed");
             }
+            break;
+        case "push":
+            string[] topicAndMessage = argument.Split(' ', 2);
+            string[] parts = (topicAndMessage.Length > 1 ? topicAndMessage[1] : "").Split('|');
+            var data = new Dictionary<string, string>();
+            string[] keys = { "title", "body", "url" };
+            for (int i = 0; i < keys.Length && i < parts.Length; i++)
+            {
+                if (parts[i] != "")
+                {
+                    data[keys[i]] = parts[i];
+                }
+            }
+            FirebaseMessaging.Instance.Send(topicAndMessage[0], data);
+            break;
+        case "notifications":
+            var posted = NotificationManager.Instance.Posted;
+            for (int i = 0; i < posted.Count; i++)
+            {
+                Console.WriteLine($"{i + 1}: {posted[i].Value.Text}");
+            }
+            break;
+        case "open":
+            var notification = NotificationManager.Instance.Posted[int.Parse(argument) - 1];
+            if (notification.Value.AutoCancel)
+            {
+                NotificationManager.Instance.Cancel(notification.Key);
+            }
+            notification.Value.ContentIntent.Send();
             break;
         default:
             Console.WriteLine($"unknown command: {command}");
