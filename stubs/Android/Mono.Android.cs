@@ -160,9 +160,10 @@ namespace Android.Content
     static class Installed
     {
         internal static Assembly App;
+        internal static readonly XNamespace Android = "http://schemas.android.com/apk/res/android";
         static XDocument Manifest => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
         internal static string Package => (string)Manifest.Root.Attribute("package");
-        internal static int VersionCode => (int)Manifest.Root.Attribute(XNamespace.Get("http://schemas.android.com/apk/res/android") + "versionCode");
+        internal static int VersionCode => (int)Manifest.Root.Attribute(Android + "versionCode");
 
         internal static XDocument Resource(string path) => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", path));
 
@@ -336,9 +337,8 @@ namespace Android.Widget
         /// <summary>Inflates the layout: the views that carry an id, in the layout's order.</summary>
         public RemoteViews(string packageName, int layoutId)
         {
-            XNamespace android = "http://schemas.android.com/apk/res/android";
             views = Installed.Resource($"layout/{Installed.ResourceName("Layout", layoutId)}.xml").Descendants()
-                .Select(v => ((string)v.Attribute(android + "id"))?.Replace("@+id/", "")).Where(id => id != null).ToList();
+                .Select(v => ((string)v.Attribute(Installed.Android + "id"))?.Replace("@+id/", "")).Where(id => id != null).ToList();
         }
 
         public void SetTextViewText(int viewId, string text)

@@ -56,7 +56,7 @@ namespace Xamarin.Forms
 
             public void OpenUriAction(Uri uri) => Console.WriteLine($"opened outside the app: {uri.OriginalString}");
 
-            public string RuntimePlatform => Device.Android;
+            public string RuntimePlatform => throw new NotSupportedException();
 
             public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
 
