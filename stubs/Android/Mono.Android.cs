@@ -139,7 +139,6 @@ namespace Android.Content
     public class Intent
     {
         internal readonly Type Component;
-        Bundle extras;
 
         public Intent(Context context, Type type)
         {
@@ -147,11 +146,11 @@ namespace Android.Content
         }
 
         /// <summary>Null while nothing was put, as on Android.</summary>
-        public Bundle Extras => extras;
+        public Bundle Extras { get; private set; }
 
         public Intent PutExtra(string name, string value)
         {
-            (extras ??= new Bundle()).Values[name] = value;
+            (Extras ??= new Bundle()).Values[name] = value;
             return this;
         }
     }
@@ -161,9 +160,9 @@ namespace Android.Content
     {
         internal static Assembly App;
         internal static readonly XNamespace Android = "http://schemas.android.com/apk/res/android";
-        static XDocument Manifest => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
-        internal static string Package => (string)Manifest.Root.Attribute("package");
-        internal static int VersionCode => (int)Manifest.Root.Attribute(Android + "versionCode");
+        static readonly XElement Manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+        internal static string Package => (string)Manifest.Attribute("package");
+        internal static int VersionCode => (int)Manifest.Attribute(Android + "versionCode");
 
         internal static XDocument Resource(string path) => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", path));
 
