@@ -240,11 +240,12 @@ namespace TelviRa
             catch
             {
             }
-            // Anything not on the portal domain or a 192.168.1 address opens in the external
-            // browser.
-            if (!e.Uri.Contains("garriza.example") && !e.Uri.Contains("192.168.1"))
+            // Anything whose host is not on the portal domain or a 192.168.1 address opens in the
+            // external browser.
+            Uri uri = new Uri(e.Uri);
+            if (!("." + uri.Host).EndsWith(".garriza.example") && !(uri.HostNameType == UriHostNameType.IPv4 && uri.Host.StartsWith("192.168.1.")))
             {
-                Device.OpenUri(new Uri(e.Uri));
+                Device.OpenUri(uri);
                 e.Cancel = true;
                 return;
             }

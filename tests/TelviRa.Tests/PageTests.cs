@@ -75,11 +75,15 @@ namespace TelviRa.Tests
         [Fact]
         public void OtherSitesAndListedSchemesOpenOutsideTheApp()
         {
-            string output = Run("start", "tap https://www.example.com/", "screen", "tap mailto:office@torim.garriza.example");
+            string output = Run("start", "tap https://www.example.com/", "screen", "tap mailto:office@torim.garriza.example",
+                "tap http://www.example.com/share?u=http://torim.garriza.example/Queue", "tap http://www.example.com/192.168.1.5", "screen");
 
             int outside = output.IndexOf("opened outside the app: https://www.example.com/");
             Assert.InRange(output.LastIndexOf(StartPage), outside, output.Length);
             Assert.Contains("opened outside the app: mailto:office@torim.garriza.example", output);
+            Assert.Contains("opened outside the app: http://www.example.com/share?u=http://torim.garriza.example/Queue", output);
+            Assert.Contains("opened outside the app: http://www.example.com/192.168.1.5", output);
+            Assert.DoesNotContain("web page: http://www.example.com", output);
             Assert.DoesNotContain("error", output);
         }
     }
