@@ -49,7 +49,7 @@ namespace TelviRa.Droid
             {
                 // Failures while building the notification are swallowed so a bad message cannot
                 // crash the service.
-                Notifications2.SendNotification(Title, Body, Url, this);
+                Notifications.SendNotification(Title, Body, Url, this);
             }
             catch
             {
@@ -57,7 +57,7 @@ namespace TelviRa.Droid
         }
     }
 
-    public static class Notifications2
+    public static class Notifications
     {
         public static void SendNotification(string Title, string Body, string Url, Context Context)
         {
