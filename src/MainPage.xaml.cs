@@ -100,17 +100,17 @@ namespace TelviRa
             // check matches only if that name contains it.
             if (lang.Contains("he-") || lang.Contains("עברית"))
             {
-                lblId.Text = "אין חיבור לאינטרנט!";
+                lblNoConnection.Text = "אין חיבור לאינטרנט!";
                 btnTryAgain.Text = "‹ נסה שנית";
             }
             else
             {
-                lblId.Text = "No internet connection!";
+                lblNoConnection.Text = "No internet connection!";
                 btnTryAgain.Text = "› Try again";
             }
             slTryAgain.IsVisible = true;
             Browser.IsVisible = false;
-            ActivityIndicator.IsVisible = false;
+            slActivityIndicator.IsVisible = false;
             if (!string.IsNullOrWhiteSpace(Error))
             {
                 lblErrorDetails.IsVisible = true;
@@ -137,8 +137,8 @@ namespace TelviRa
 
         private void TryLoad()
         {
-            ActivityIndicator.IsVisible = true;
-            ActivityIndicator2.IsRunning = true;
+            slActivityIndicator.IsVisible = true;
+            ActivityIndicator.IsRunning = true;
             slTryAgain.IsVisible = false;
             Browser.IsVisible = false;
             // RunWorkerAsync throws if the worker is still busy, so a second tap during a running
@@ -221,7 +221,7 @@ namespace TelviRa
             {
                 Browser.IsVisible = false;
                 slUpdateVersion.IsVisible = true;
-                ActivityIndicator.IsVisible = false;
+                slActivityIndicator.IsVisible = false;
                 e.Cancel = true;
                 return;
             }
@@ -253,10 +253,10 @@ namespace TelviRa
         void FormsWebView_OnNavigationCompleted(object sender, string e)
         {
             //Stop loading image
-            if (ActivityIndicator.IsVisible && (!slUpdateVersion.IsVisible))
+            if (slActivityIndicator.IsVisible && (!slUpdateVersion.IsVisible))
             {
-                ActivityIndicator.IsVisible = false;
-                ActivityIndicator2.IsRunning = false;
+                slActivityIndicator.IsVisible = false;
+                ActivityIndicator.IsRunning = false;
                 Browser.IsVisible = true;
             }
             try
