@@ -49,7 +49,7 @@ namespace TelviRa.Droid
 
             // The notification permission only has to be asked for at runtime from API 33; older
             // versions have no such prompt.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 //Ask for notification permissions
                 if (CheckSelfPermission(Manifest.Permission.PostNotifications) != Permission.Granted)

@@ -94,7 +94,7 @@ namespace TelviRa.Droid
             Builder.SetSmallIcon(Resource.Drawable.ic_notification).SetStyle(new AndroidX.Core.App.NotificationCompat.DecoratedCustomViewStyle()).SetColor(Context.Resources.GetColor(Resource.Color.splash_background)).SetColorized(true).SetAutoCancel(true).SetCustomContentView(contentView).SetCustomBigContentView(SmallContentView);
             // Channels exist from API 26; creating an existing channel again has no effect, so
             // doing it on every message is harmless.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 string name = "Check";
                 NotificationImportance importance = NotificationImportance.Default;

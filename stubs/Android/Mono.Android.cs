@@ -41,6 +41,8 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
+        O = 26,
+        Tiramisu = 33,
         UpsideDownCake = 34
     }
 
@@ -313,7 +315,7 @@ namespace Android.App
         /// <summary>From API 26 a notification whose channel doesn't exist is not posted.</summary>
         public void Notify(int id, Notification notification)
         {
-            if ((int)Build.VERSION.SdkInt >= 26 && !channels.Contains(notification.ChannelId))
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O && !channels.Contains(notification.ChannelId))
             {
                 return;
             }
