@@ -159,14 +159,12 @@ namespace TelviRa
             bool result = false;
             try
             {
-                System.Net.HttpWebRequest http = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(CheckUrl);
+                System.Net.WebRequest http = System.Net.WebRequest.Create(CheckUrl);
                 // 40000 ms, so the retry screen can take up to 40 seconds to appear offline.
                 http.Timeout = 40000;
                 // Any non-success status makes GetResponse throw, so only a successful answer
-                // counts as connected.
-                System.Net.HttpWebResponse First_HttpWebResponse = (System.Net.HttpWebResponse)http.GetResponse();
-                // Release the HttpWebResponse  
-                First_HttpWebResponse.Close();
+                // counts as connected; the response is closed at once to release it.
+                http.GetResponse().Close();
                 result = true;
             }
             catch (Exception)
@@ -196,8 +194,7 @@ namespace TelviRa
                 var response = httpClient.GetAsync(builder.Uri).Result;
                 if (response.IsSuccessStatusCode)
                 {
-                    System.Net.Http.HttpContent stream = response.Content;
-                    var data = stream.ReadAsStringAsync().Result;
+                    var data = response.Content.ReadAsStringAsync().Result;
                     result = JsonConvert.DeserializeObject<System.Collections.Generic.List<string>>(data);
                 }
             }
@@ -267,15 +264,13 @@ namespace TelviRa
             try
             {
                 //Sync token
-                CookieManager CM = CookieManager.Instance;
-                string Cookie = CM.GetCookie(Browser.Source);
+                string Cookie = CookieManager.Instance.GetCookie(Browser.Source);
                 // Cookies are synced only when they change between two navigations.
                 if (LastCookie != "")
                 {
                     if (Cookie != LastCookie)
                     {
-                        var csm = CookieSyncManager.Instance;
-                        csm.Sync();
+                        CookieSyncManager.Instance.Sync();
                     }
                 }
                 LastCookie = Cookie;

@@ -42,7 +42,7 @@ namespace TelviRa.Droid
         protected override void OnStart()
         {
             base.OnStart();
-            string[] mPermissions = {
+            string[] permissions = {
                 Manifest.Permission.PostNotifications
             };
 
@@ -56,7 +56,7 @@ namespace TelviRa.Droid
                 {
                     // Asked on every start until granted, since OnStart runs each time the
                     // activity becomes visible.
-                    RequestPermissions(mPermissions, 0);
+                    RequestPermissions(permissions, 0);
                     return;
                 }
             }
